@@ -8,6 +8,7 @@
  * records the turret in a TurretSquad on the owner's master.
  */
 using System.Text;
+using EntityStates;
 using R2API;
 using RoR2;
 using RoR2.Projectile;
