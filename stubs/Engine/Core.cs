@@ -476,7 +476,11 @@ namespace UnityEngine
                 Vector3 parentScale = newParent == null ? Vector3.one : newParent.lossyScale;
                 localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
-            if (!wasLive)
+            if (gameObject.isPrefab)
+            {
+                World.UnregisterTree(gameObject);
+            }
+            else if (!wasLive)
             {
                 World.AwakeTree(gameObject);
             }
@@ -525,7 +529,18 @@ namespace UnityEngine
         public static GameObject MakePrefab(GameObject gameObject)
         {
             gameObject.prefabRoot = true;
+            UnregisterTree(gameObject);
             return gameObject;
+        }
+
+        /// <summary>Takes an object and its children off the scene's list, once they belong to a prefab.</summary>
+        internal static void UnregisterTree(GameObject gameObject)
+        {
+            objects.Remove(gameObject);
+            foreach (Transform child in gameObject.transform.children)
+            {
+                UnregisterTree(child.gameObject);
+            }
         }
 
         /// <summary>A prefab copy of an object: it gets no lifecycle calls.</summary>
@@ -694,6 +709,10 @@ namespace UnityEngine
             GameObject copy = CopyTree(original, null, map, pairs);
             copy.name = original.name + "(Clone)";
             copy.prefabRoot = asPrefab;
+            if (asPrefab)
+            {
+                UnregisterTree(copy);
+            }
             foreach ((Component from, Component to) in pairs)
             {
                 CopyFields(from, to, map);

@@ -63,6 +63,11 @@ namespace RoR2
             return token != null && strings.TryGetValue(token, out string value) ? value : token;
         }
 
+        public static void Clear()
+        {
+            strings.Clear();
+        }
+
         public static bool HasToken(string token)
         {
             return token != null && strings.ContainsKey(token);

@@ -375,6 +375,11 @@ namespace RoR2
             return def.itemIndex;
         }
 
+        public static void Clear()
+        {
+            defs.Clear();
+        }
+
         public static ItemIndex FindItemIndex(string itemName)
         {
             ItemDef def = defs.FirstOrDefault(d => string.Equals(d.name, itemName, StringComparison.OrdinalIgnoreCase));

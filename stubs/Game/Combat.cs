@@ -50,9 +50,18 @@ namespace RoR2
         public float scale = 1f;
     }
 
-    /// <summary>Marks a prefab as an effect.</summary>
+    /// <summary>Marks a prefab as an effect; a shown copy says when it shows and when it ends.</summary>
     public class EffectComponent : MonoBehaviour
     {
+        private void Start()
+        {
+            EventLog.Add($"effect {name} shows at {transform.position}");
+        }
+
+        private void OnDestroy()
+        {
+            EventLog.Add($"effect {name} ends");
+        }
     }
 
     public class ScaleParticleSystemDuration : MonoBehaviour

@@ -29,12 +29,15 @@ namespace EntityStates
 
     public struct SerializableEntityStateType
     {
+        [SerializeField]
+        private Type typeValue;
+
         public SerializableEntityStateType(Type stateType)
         {
-            this.stateType = stateType;
+            typeValue = stateType;
         }
 
-        public Type stateType { get; }
+        public Type stateType => typeValue;
 
         /// <summary>A new state of this type, or null when there is no type.</summary>
         public EntityState Instantiate() => stateType == null ? null : (EntityState)Activator.CreateInstance(stateType);
