@@ -307,12 +307,13 @@ namespace RoR2
 
         public GameObject GetBodyObject() => body ? body.gameObject : null;
 
-        /// <summary>Makes the master's body from its body prefab, at the position and rotation, on its team.</summary>
+        /// <summary>Makes the master's body from its body prefab, with its feet at the position, turned by the rotation, on its team.</summary>
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
             GameObject made = Instantiate(bodyPrefab, position, rotation);
             made.name = bodyPrefab.name;
             body = made.GetComponent<CharacterBody>();
+            made.transform.position += position - body.footPosition;
             body.master = this;
             TeamComponent team = made.GetComponent<TeamComponent>() ?? made.AddComponent<TeamComponent>();
             team.teamIndex = teamIndex;

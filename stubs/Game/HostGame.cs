@@ -37,7 +37,6 @@ namespace RoR2
             master.bodyPrefab = survivor.bodyPrefab;
             master.teamIndex = TeamIndex.Player;
             Player = master.SpawnBody(Vector3.zero, Quaternion.identity);
-            Player.transform.position -= Player.footPosition;
             if (Player.skillLocator && Player.skillLocator.special)
             {
                 Player.skillLocator.special.variantIndex = specialVariant;
@@ -53,7 +52,6 @@ namespace RoR2
             CharacterMaster master = masterObject.GetComponent<CharacterMaster>();
             master.teamIndex = TeamIndex.Monster;
             CharacterBody enemy = master.SpawnBody(feet, Quaternion.identity);
-            enemy.transform.position += feet - enemy.footPosition;
             EventLog.Add($"{enemy.name} stands at {feet}");
             return enemy;
         }
