@@ -172,8 +172,15 @@ namespace MegaScavenger
             // rather than a handle.
             return UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<T>(path).WaitForCompletion();
         }
+        /// <summary>
+        /// Reads the other characters' effects, sounds and timings once, at load. The eye blast's
+        /// lookup waits for the primary's own projectile, so it runs when the cannon first fires.
+        /// </summary>
         public static void Load()
         {
+            MageEffects.LookUp();
+            ScavMoves.LookUp();
+            RummageMoves.LookUp();
         }
 
         /// <summary>The icon of a game skill, taken from its definition, if we can reach it.</summary>
