@@ -99,7 +99,7 @@ namespace MegaScavenger
             // hand and faces along the launch velocity, and the marker sits on the aim point.
             Vector3 target = FindTarget();
             ScavAssets.FromMuzzle(this, ScavMoves.SackMuzzle, out Vector3 hand, out _);
-            Vector3 velocity = ThrowVelocity(hand, target);
+            Vector3 velocity = ThrowVelocity(hand, Touchdown(target));
             if (arc)
             {
                 arc.transform.position = hand;
@@ -149,7 +149,7 @@ namespace MegaScavenger
         {
             Vector3 target = FindTarget();
             ScavAssets.FromMuzzle(this, ScavMoves.SackMuzzle, out Vector3 hand, out _);
-            Vector3 velocity = ThrowVelocity(hand, target);
+            Vector3 velocity = ThrowVelocity(hand, Touchdown(target));
 
             // The slug is rotated to face its velocity and given that velocity's length, the Speed
             // setting, as its speed. WormholeDamage is a percentage, so 200 deals twice damageStat.
@@ -165,6 +165,14 @@ namespace MegaScavenger
                 crit = RollCrit(),
                 damageTypeOverride = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Utility)
             });
+        }
+
+        //Where the slug's centre is when its hitbox touches down on the point: the point raised by
+        //the hitbox's radius, so the throw lands on the point rather than short of it.
+        static Vector3 Touchdown (Vector3 point)
+        {
+            SphereCollider hitbox = WormholeSlug.Projectile ? WormholeSlug.Projectile.GetComponent<SphereCollider>() : null;
+            return hitbox ? point + Vector3.up * (hitbox.radius * WormholeSlug.Projectile.transform.localScale.x) : point;
         }
 
         /// <summary>
