@@ -1,7 +1,8 @@
 /*
  * Starts each test the loader's way: fresh game content, the plug-in loaded by the chainloader
  * with its config file in a new folder (optionally with values already saved there), then a stage
- * with the player's Scavenger. The plug-in is static, so tests run one at a time.
+ * with the player's Scavenger. The plug-in is static, so tests run one at a time; the random
+ * numbers start from the same seed in each.
  */
 using System;
 using System.Collections.Generic;
@@ -46,6 +47,7 @@ namespace MegaScavenger.Tests
             File.WriteAllLines(ConfigFile, saved.Select(line => line.Split('|')).GroupBy(p => p[0])
                 .SelectMany(section => new[] { "[" + section.Key + "]" }.Concat(section.Select(p => p[1] + " = " + p[2]))));
             UnityEngine.Networking.NetworkServer.active = true;
+            UnityEngine.Random.InitState(1);
             GameContent.Build();
             Problems.Clear();
             Chainloader.LoadPlugins(typeof(ScavPlugin).Assembly);
