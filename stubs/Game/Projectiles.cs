@@ -68,6 +68,7 @@ namespace RoR2.Projectile
 
         private void OnDestroy()
         {
+            EventLog.Add($"projectile {name} is gone from {transform.position}");
             if (ghost)
             {
                 Destroy(ghost);
