@@ -44,8 +44,10 @@ namespace MegaScavenger
             StartAimMode(windup + 1f);
             ScavAssets.Play(this, "Body", "PrepSack", "PrepSack.playbackRate", windup, 0.1f);
 
-            // The orb, the glow and the charge sound show on every machine.
-            HoldOrb();
+            // The orb, the glow and the charge sound show on every machine. The still orb sits at
+            // the sack muzzle until the throw, the size of the one that flies: the Orb Size
+            // setting, floored at 0.1 as Create floors it.
+            heldOrb = ScavAssets.Hold(this, WormholeSlug.HeldOrb, ScavMoves.SackMuzzle, Mathf.Max(0.1f, ScavPlugin.WormholeSize.Value));
             chargeEffect = MageEffects.AttachCharge(this, MageEffects.LightningCharge, ScavMoves.SackMuzzle, windup, 1f);
             if (!string.IsNullOrEmpty(MageEffects.LightningChargeSound))
             {
@@ -64,27 +66,6 @@ namespace MegaScavenger
                     marker = Object.Instantiate(WormholeSlug.EndpointVisualizer);
                 }
             }
-        }
-
-        //The still orb shown at the sack muzzle until the throw.
-        void HoldOrb ()
-        {
-            Transform holder = FindModelChild(ScavMoves.SackMuzzle);
-            if (!holder || !WormholeSlug.HeldOrb)
-            {
-                return;
-            }
-            // Parented to the muzzle, so it follows the hand while he aims.
-            heldOrb = Object.Instantiate(WormholeSlug.HeldOrb, holder.position, holder.rotation, holder);
-            // As with the held mine, the muzzle's own scale is divided out, so the orb in the hand
-            // is the size of the one that flies: the prefab's scale times the Orb Size setting,
-            // floored at 0.1 as Create floors it. Each divisor is floored at 0.0001 so a zero scale
-            // can't divide by zero.
-            Vector3 carried = holder.lossyScale;
-            Vector3 desired = WormholeSlug.HeldOrb.transform.localScale * Mathf.Max(0.1f, ScavPlugin.WormholeSize.Value);
-            heldOrb.transform.localScale = new Vector3(desired.x / Mathf.Max(0.0001f, carried.x),
-                                                       desired.y / Mathf.Max(0.0001f, carried.y),
-                                                       desired.z / Mathf.Max(0.0001f, carried.z));
         }
 
         public override void Update ()

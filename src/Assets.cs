@@ -367,6 +367,30 @@ namespace MegaScavenger
                 direction = toTarget.normalized;
             }
         }
+        /// <summary>
+        /// A copy of a prefab held at a named muzzle, parented to it so it follows the hand, at the
+        /// prefab's own scale times size whatever the muzzle's scale; null without either.
+        /// </summary>
+        public static GameObject Hold(EntityStates.BaseState state, GameObject prefab, string muzzle, float size)
+        {
+            Transform holder = string.IsNullOrEmpty(muzzle) ? null : state.FindModelChild(muzzle);
+            if (!holder || !prefab)
+            {
+                return null;
+            }
+            GameObject held = UnityEngine.Object.Instantiate(prefab, holder.position, holder.rotation, holder);
+            // A parent's own scale carries into the clone, so it is divided out. Example: with a
+            // muzzle lossy scale of 2, a prefab scale of 1 and a size of 1, the local scale is 0.5,
+            // giving 1 in the world. Each divisor is floored at 0.0001 so a zero scale can't
+            // divide by zero.
+            Vector3 carried = holder.lossyScale;
+            Vector3 desired = prefab.transform.localScale * size;
+            held.transform.localScale = new Vector3(desired.x / Mathf.Max(0.0001f, carried.x),
+                                                    desired.y / Mathf.Max(0.0001f, carried.y),
+                                                    desired.z / Mathf.Max(0.0001f, carried.z));
+            return held;
+        }
+
         public static float Rate(float attackSpeed)
         {
             // Both the configured animation speed and the result are floored at 0.05. For example,

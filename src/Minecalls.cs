@@ -472,7 +472,9 @@ namespace MegaScavenger
             StartAimMode(windup + duration + 1f);
 
             ScavAssets.Play(this, "Body", "PrepSack", "PrepSack.playbackRate", windup, 0.1f);
-            HoldMine();
+            // A mine shown at the sack muzzle until it is thrown, sized by the option (floored at
+            // 0.05).
+            heldMine = ScavAssets.Hold(this, HandfulOfMines.HeldMine, ScavMoves.SackMuzzle, Mathf.Max(0.05f, ScavPlugin.MinesHeldSize.Value));
         }
 
         //Starts the throwing animation.
@@ -500,28 +502,6 @@ namespace MegaScavenger
             {
                 outer.SetNextStateToMain();
             }
-        }
-
-        //A mine shown at the sack muzzle until it is thrown.
-        void HoldMine ()
-        {
-            Transform holder = FindModelChild(ScavMoves.SackMuzzle);
-            if (!holder || !HandfulOfMines.HeldMine)
-            {
-                return;
-            }
-            // Parented to the muzzle, so it follows the hand during the windup.
-            heldMine = UnityEngine.Object.Instantiate(HandfulOfMines.HeldMine, holder.position, holder.rotation, holder);
-            //a parent's own scale carries into the clone; divide it out, so the mine is the size the prefab
-            //says, scaled by the option.
-            Vector3 carried = holder.lossyScale;
-            Vector3 desired = HandfulOfMines.HeldMine.transform.localScale * Mathf.Max(0.05f, ScavPlugin.MinesHeldSize.Value);
-            // Example: with a muzzle lossy scale of 2, a prefab scale of 1 and a size option of 1,
-            // the local scale is 0.5, giving 1 in the world. The option is floored at 0.05, and
-            // each divisor at 0.0001 so a zero scale can't divide by zero.
-            heldMine.transform.localScale = new Vector3(desired.x / Mathf.Max(0.0001f, carried.x),
-                                                        desired.y / Mathf.Max(0.0001f, carried.y),
-                                                        desired.z / Mathf.Max(0.0001f, carried.z));
         }
 
         public override void OnExit ()
