@@ -5,7 +5,7 @@
  * runs the commands given, printing the plug-in's log and the game's event log.
  *
  *   dotnet run --project examples/Host -- [--special N] [COMMAND ...]
- *   aim X Y Z | press primary|secondary|utility|special [SECONDS] | wait SECONDS
+ *   aim X Y Z | walk X Z | press primary|secondary|utility|special [SECONDS] | wait SECONDS
  *   enemy X Y Z | give ITEM COUNT | repair X Y Z | reboot X Y Z
  */
 using System;
@@ -64,6 +64,10 @@ internal static class Program
             {
                 case "aim":
                     HostGame.Aim(ReadPoint(args, ref index));
+                    break;
+                case "walk":
+                    float x = float.Parse(args[index++], CultureInfo.InvariantCulture);
+                    HostGame.Walk(x, float.Parse(args[index++], CultureInfo.InvariantCulture));
                     break;
                 case "press":
                     int slot = Array.IndexOf(Slots, args[index++]) + 1;

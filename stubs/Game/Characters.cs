@@ -511,8 +511,10 @@ namespace RoR2
             {
                 velocity += Physics.gravity * Time.fixedDeltaTime;
             }
+            // The horizontal part of the velocity is the walk; the vertical part is the fall.
             Vector3 walk = moveDirection * body.moveSpeed * walkSpeedPenaltyCoefficient * (body.isSprinting ? body.sprintingSpeedMultiplier : 1f);
-            transform.position += (velocity + walk) * Time.fixedDeltaTime;
+            velocity = new Vector3(walk.x, velocity.y, walk.z);
+            transform.position += velocity * Time.fixedDeltaTime;
         }
     }
 

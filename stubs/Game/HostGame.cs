@@ -62,6 +62,12 @@ namespace RoR2
             Player.inputBank.aimDirection = (point - Player.corePosition).normalized;
         }
 
+        /// <summary>The move keys: the player walks along the direction on the ground; (0, 0) stops him.</summary>
+        public static void Walk(float x, float z)
+        {
+            Player.characterMotor.moveDirection = new Vector3(x, 0f, z).normalized;
+        }
+
         /// <summary>Holds or lets go of a skill key: 1 primary, 2 secondary, 3 utility, 4 special.</summary>
         public static void SetKey(int slot, bool down)
         {

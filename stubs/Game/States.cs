@@ -3,7 +3,7 @@
  * state's OnEnter, FixedUpdate, Update and OnExit, takes a next state at its next step, and takes
  * an interrupt state when its priority is high enough. A GenericSkill holds stock, recharges and
  * starts its def's activation state on the named machine. The player's main state presses the
- * skills whose keys the input bank holds.
+ * skills whose keys the input bank holds and moves the Body layer between Idle and Run.
  */
 using System;
 using System.Collections.Generic;
@@ -190,6 +190,7 @@ namespace EntityStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
+            UpdateLocomotion();
             SkillLocator skills = skillLocator;
             InputBankTest input = inputBank;
             if (!skills || !input)
@@ -200,6 +201,31 @@ namespace EntityStates
             Press(skills.secondary, input.skill2);
             Press(skills.utility, input.skill3);
             Press(skills.special, input.skill4);
+        }
+
+        /// <summary>
+        /// The Body layer goes from Idle to Run while the body moves on the ground plane and back when
+        /// it stops, as the game's animator controller does; any other state is left as it is.
+        /// </summary>
+        private void UpdateLocomotion()
+        {
+            Animator animator = GetModelAnimator();
+            int layer = animator ? animator.GetLayerIndex("Body") : -1;
+            if (layer < 0 || !characterMotor || animator.IsInTransition(layer))
+            {
+                return;
+            }
+            Vector3 velocity = characterMotor.velocity;
+            bool moving = new Vector3(velocity.x, 0f, velocity.z).sqrMagnitude > 0.01f;
+            int state = animator.GetCurrentAnimatorStateInfo(layer).shortNameHash;
+            if (moving && state == Animator.StringToHash("Idle"))
+            {
+                animator.CrossFadeInFixedTime("Run", 0.1f, layer);
+            }
+            else if (!moving && state == Animator.StringToHash("Run"))
+            {
+                animator.CrossFadeInFixedTime("Idle", 0.1f, layer);
+            }
         }
 
         private static void Press(GenericSkill skill, ButtonState button)

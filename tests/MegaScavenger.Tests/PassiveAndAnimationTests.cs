@@ -123,17 +123,18 @@ namespace MegaScavenger.Tests
         {
             CharacterBody player = TestGame.Start();
             Animator animator = player.modelLocator.modelTransform.GetComponent<Animator>();
-            // He has run and jumped before, so the watchdog knows those states; then a stuck pose.
-            foreach (string state in new[] { "Run", "AscendDescend", "FireEnergyCannon" })
+            // He has run and jumped before, so the watchdog knows those states; then a stuck pose while he walks.
+            HostGame.Walk(1f, 0f);
+            World.Run(0.2f);
+            foreach (string state in new[] { "AscendDescend", "FireEnergyCannon" })
             {
                 animator.CrossFadeInFixedTime(state, 0f, 0);
                 World.Step();
             }
-            player.characterMotor.velocity = new Vector3(5f, 0f, 0f);
             World.Run(0.04f);
             Assert.Single(EventLog.With("FireEnergyCannon -> Run"));
 
-            player.characterMotor.velocity = Vector3.zero;
+            HostGame.Walk(0f, 0f);
             animator.CrossFadeInFixedTime("FireEnergyCannon", 0f, 0);
             player.transform.position += Vector3.up * 60f;
             World.Run(1.1f);
