@@ -146,7 +146,7 @@ namespace MegaScavenger.Tests
         {
             CharacterBody player = TestGame.Start();
             ScavPlugin.AttackMoveSpeed.Value = 0.5f;
-            player.characterMotor.moveDirection = Vector3.right;
+            HostGame.Walk(1f, 0f);
             HostGame.SetKey(1, true);
             World.Run(0.5f);
             float x = player.transform.position.x;
