@@ -76,13 +76,9 @@ namespace BepInEx
             {
                 throw new InvalidOperationException("Plug-in type " + GetType().FullName + " has no BepInPlugin attribute.");
             }
-            Info = metadata;
             Logger = new ManualLogSource(metadata.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), metadata);
         }
-
-        /// <summary>The plug-in's BepInPlugin attribute: GUID, name and version.</summary>
-        public BepInPlugin Info { get; }
 
         /// <summary>The plug-in's log source, named after the plug-in.</summary>
         protected ManualLogSource Logger { get; }
@@ -126,15 +122,9 @@ namespace BepInEx.Logging
             Logged?.Invoke(level, SourceName, message);
         }
 
-        public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-
         public void LogError(object data) => Log(LogLevel.Error, data);
 
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
-
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
-
-        public void LogInfo(object data) => Log(LogLevel.Info, data);
 
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
     }
@@ -155,12 +145,8 @@ namespace BepInEx.Configuration
         /// <summary>Raw values read from the file, in file order.</summary>
         private readonly List<(string Section, string Key, string Value)> saved = new List<(string, string, string)>();
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
-
-        /// <summary>As the two-argument form; the owner's name, version and GUID go in the file's header.</summary>
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
+        /// <summary>Reads the file at the path if there is one; the owner's name, version and GUID go in the file's header.</summary>
+        public ConfigFile(string configPath, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             owner = ownerMetadata;
@@ -168,17 +154,10 @@ namespace BepInEx.Configuration
             {
                 Read();
             }
-            else if (saveOnInit)
-            {
-                Save();
-            }
         }
 
         /// <summary>Full path of the file.</summary>
         public string ConfigFilePath { get; }
-
-        /// <summary>The entries bound so far, in bind order.</summary>
-        public IReadOnlyList<ConfigEntryBase> Entries => bindOrder;
 
         /// <summary>
         /// The entry for section and key; made on the first call, the same entry on later calls.
