@@ -90,13 +90,11 @@ namespace MegaScavenger
             // The target is made unavailable before any rummage starts, so it cannot be bought
             // again while he works.
             interaction.SetAvailable(false);
-            // The rummage starts only where this code has authority over his body. Otherwise the
-            // repair completes immediately, so the target is never left unavailable.
-            if (body_sm && body.hasEffectiveAuthority)
-            {
-                body_sm.SetInterruptState(new RummageAlloys { repairTarget = interaction.gameObject, repairer = activator }, InterruptPriority.PrioritySkill);
-            }
-            else
+            // The rummage starts only where this code has authority over his body and his current
+            // state lets it interrupt. Otherwise the repair completes immediately, so the target is
+            // never left unavailable.
+            if (!body_sm || !body.hasEffectiveAuthority ||
+                !body_sm.SetInterruptState(new RummageAlloys { repairTarget = interaction.gameObject, repairer = activator }, InterruptPriority.PrioritySkill))
             {
                 FinishRepair(interaction.gameObject, activator);
             }

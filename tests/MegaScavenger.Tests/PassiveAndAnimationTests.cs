@@ -1,7 +1,8 @@
 /*
- * Jobs 8 and 9: the Tinkerer passive (free repairs after a rummage, cancelled when interrupted, paid
- * by anyone else; the two starting drones once) and the animation helpers (the watchdog that eases a
- * stuck body layer back to locomotion, and Planted, which slows his walk while a skill runs).
+ * Jobs 8 and 9: the Tinkerer passive (free repairs after a rummage, or at once when he can't start
+ * one, cancelled when interrupted, paid by anyone else; the two starting drones once) and the
+ * animation helpers (the watchdog that eases a stuck body layer back to locomotion, and Planted,
+ * which slows his walk while a skill runs).
  */
 using EntityStates;
 using RoR2;
@@ -41,7 +42,7 @@ namespace MegaScavenger.Tests
         }
 
         [Fact]
-        public void AnInterruptedRummageRepairsNothingAndPutsTheDroneBackOnSale()
+        public void AnInterruptedRummageRepairsNothingAndPutsTheDroneBackOnSaleAndAShockedOneRepairsAtOnce()
         {
             CharacterBody player = TestGame.Start();
             ScavPlugin.StartingDronesEnabled.Value = false;
@@ -56,6 +57,14 @@ namespace MegaScavenger.Tests
             Assert.True(drone);
             Assert.True(drone.GetComponent<PurchaseInteraction>().available);
             Assert.Empty(TestGame.Bodies("Drone1Body"));
+
+            // Shocked, he can't start a rummage, so the repair happens at once.
+            player.GetComponent<SetStateOnHurt>().SetShock(2f);
+            World.Step();
+            player.GetComponent<Interactor>().AttemptInteraction(drone);
+            World.Step();
+            Assert.False(drone);
+            Assert.Single(TestGame.Bodies("Drone1Body"));
         }
 
         [Fact]
