@@ -86,13 +86,18 @@ namespace MegaScavenger
             {
                 foreach (Renderer target in GetComponentsInChildren<Renderer>())
                 {
-                    Material paint = Paint(target.sharedMaterial);
-                    if (!paint)
+                    Material[] materials = target.sharedMaterials;
+                    for (int i = 0; i < materials.Length; i++)
                     {
-                        continue;
+                        Material paint = Paint(materials[i]);
+                        if (!paint)
+                        {
+                            continue;
+                        }
+                        materials[i] = paint;
+                        count++;
                     }
-                    target.sharedMaterial = paint;
-                    count++;
+                    target.sharedMaterials = materials;
                 }
             }
 
