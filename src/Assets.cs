@@ -56,21 +56,21 @@ namespace MegaScavenger
                 // values the game has configured for that state type. A bare new instance would
                 // carry only its default field values, so each state is built and initialized
                 // before its prefab or sound is read.
-                EntityStates.Mage.Weapon.ChargeIcebomb ice = new EntityStates.Mage.Weapon.ChargeIcebomb();
-                EntityStateCatalog.InitializeStateFields(ice);
-                IceCharge = ice.chargeEffectPrefab;
-                IceChargeSound = ice.chargeSoundString;
-                EntityStates.Mage.Weapon.ThrowIcebomb icething = new EntityStates.Mage.Weapon.ThrowIcebomb();
-                EntityStateCatalog.InitializeStateFields(icething);
-                IceFlash = icething.muzzleflashEffectPrefab;
+                EntityStates.Mage.Weapon.ChargeIcebomb chargeIce = new EntityStates.Mage.Weapon.ChargeIcebomb();
+                EntityStateCatalog.InitializeStateFields(chargeIce);
+                IceCharge = chargeIce.chargeEffectPrefab;
+                IceChargeSound = chargeIce.chargeSoundString;
+                EntityStates.Mage.Weapon.ThrowIcebomb throwIce = new EntityStates.Mage.Weapon.ThrowIcebomb();
+                EntityStateCatalog.InitializeStateFields(throwIce);
+                IceFlash = throwIce.muzzleflashEffectPrefab;
 
-                EntityStates.Mage.Weapon.ChargeNovabomb storm = new EntityStates.Mage.Weapon.ChargeNovabomb();
-                EntityStateCatalog.InitializeStateFields(storm);
-                LightningCharge = storm.chargeEffectPrefab;
-                LightningChargeSound = storm.chargeSoundString;
-                EntityStates.Mage.Weapon.ThrowNovabomb thing = new EntityStates.Mage.Weapon.ThrowNovabomb();
-                EntityStateCatalog.InitializeStateFields(thing);
-                LightningFlash = thing.muzzleflashEffectPrefab;
+                EntityStates.Mage.Weapon.ChargeNovabomb chargeNova = new EntityStates.Mage.Weapon.ChargeNovabomb();
+                EntityStateCatalog.InitializeStateFields(chargeNova);
+                LightningCharge = chargeNova.chargeEffectPrefab;
+                LightningChargeSound = chargeNova.chargeSoundString;
+                EntityStates.Mage.Weapon.ThrowNovabomb throwNova = new EntityStates.Mage.Weapon.ThrowNovabomb();
+                EntityStateCatalog.InitializeStateFields(throwNova);
+                LightningFlash = throwNova.muzzleflashEffectPrefab;
 
                 // PrepWall and FireMines expose these as static fields, so they need no state
                 // instance.
@@ -95,18 +95,18 @@ namespace MegaScavenger
             {
                 // Each fallback loads the prefab straight from the game's addressable assets, and
                 // only when the state-based read left the field empty.
-                IceFlash = (ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.MuzzleflashMageIceLarge_prefab));
+                IceFlash = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.MuzzleflashMageIceLarge_prefab);
             }
             if (!IceCharge)
             {
-                IceCharge = (ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.ChargeMageIceBomb_prefab));
+                IceCharge = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.ChargeMageIceBomb_prefab);
             }
             // IceBurst has no state-based source and is always loaded here.
-            IceBurst = (ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.MageIceExplosion_prefab));
+            IceBurst = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.MageIceExplosion_prefab);
  
             if (!LightningCharge)
             {
-                LightningCharge = (ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.ChargeMageLightningBomb_prefab));
+                LightningCharge = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Mage.ChargeMageLightningBomb_prefab);
             }
             // A null sound appears as empty quotes in this line, because string concatenation
             // turns null into an empty string.
@@ -297,14 +297,14 @@ namespace MegaScavenger
         {
             // The ray is moved to start at the camera, and aim receives how far that start lies
             // behind the original origin. The search reaches 1000 units past the character.
-            Ray aimRay1 = RoR2.CameraRigController.ModifyAimRayIfApplicable(aimRay, self, out float aim);
+            Ray cameraRay = RoR2.CameraRigController.ModifyAimRayIfApplicable(aimRay, self, out float aim);
             float far = 1000f + aim;
-            Vector3 where = aimRay1.GetPoint(far);
+            Vector3 where = cameraRay.GetPoint(far);
             float nearest = far;
             // Only world geometry and precise hurtboxes count as targets, and trigger colliders
             // are ignored.
-            int map = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
-            foreach (RaycastHit hit in Physics.RaycastAll(aimRay1, far, map, QueryTriggerInteraction.Ignore))
+            int layers = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
+            foreach (RaycastHit hit in Physics.RaycastAll(cameraRay, far, layers, QueryTriggerInteraction.Ignore))
             {
                 // RaycastAll returns hits in no set order, so each hit is kept only if it is
                 // nearer than the best found so far.
@@ -479,7 +479,7 @@ namespace MegaScavenger
         /// Remembers, by the first name in each list, which sound lists have already been logged,
         /// so each list is logged once per session whether it succeeds or fails.
         /// </summary>
-        private static readonly System.Collections.Generic.HashSet<string> reportedSounds = new System.Collections.Generic.HashSet<string>();
+        private static readonly HashSet<string> reportedSounds = new HashSet<string>();
 
         /// <summary>Tries the named sounds until one of them plays, and reports which one was used.</summary>
         public static uint PlayFirstSound(GameObject source, params string[] sounds)
