@@ -16,7 +16,6 @@ using EntityStates;
 using RoR2;
 using RoR2.Projectile;
 using R2API;
-using ResourceManagement = UnityEngine.ResourceManagement;
 
 
 namespace MegaScavenger
@@ -36,23 +35,23 @@ namespace MegaScavenger
         {
             // When the mine is missing, an error is logged, but the shock hook and the skill are
             // still made; Mine stays null and ThrowMines then fires nothing.
-            GameObject seed = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Engi.SpiderMine_prefab);
-            if (!seed)
+            GameObject engiMine = ScavAssets.Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Engi.SpiderMine_prefab);
+            if (!engiMine)
             {
                 ScavPlugin.Log.LogError("Couldn't find Engineer's spider mine.");
             }
             else
             {
-                ScavAssets.Describe(seed, "Engineer spider mine (original)");
+                ScavAssets.Describe(engiMine, "Engineer spider mine (original)");
 
                 //Our own clone, so Engineer's mines stay his.
-                Mine = PrefabAPI.InstantiateClone(seed, "MegaScavSpiderMine", true);
+                Mine = PrefabAPI.InstantiateClone(engiMine, "MegaScavSpiderMine", true);
                 //The clone is no deployable of its owner; our own cap takes that part.
-                foreach (ProjectileDeployToOwner teardown in Mine.GetComponents<ProjectileDeployToOwner>())
+                foreach (ProjectileDeployToOwner deployToOwner in Mine.GetComponents<ProjectileDeployToOwner>())
                 {
                     // DestroyImmediate removes these from the prefab right away; a deferred
                     // Destroy would leave them in place for the setup and registration below.
-                    UnityEngine.Object.DestroyImmediate(teardown);
+                    UnityEngine.Object.DestroyImmediate(deployToOwner);
                 }
                 foreach (Deployable deployable in Mine.GetComponents<Deployable>())
                 {
@@ -62,7 +61,7 @@ namespace MegaScavenger
 
                 // Engineer's own prefab is passed, because skin ghost replacements are matched
                 // against it, not against the clone.
-                MineGhost = SkinGhost(ScavPlugin.MinesSkin.Value, seed);
+                MineGhost = SkinGhost(ScavPlugin.MinesSkin.Value, engiMine);
                 ProjectileController controller = Mine.GetComponent<ProjectileController>();
                 if (controller && MineGhost)
                 {
@@ -75,7 +74,7 @@ namespace MegaScavenger
                 ContentAddition.AddProjectile(Mine);
 
                 //and a copy of that ghost, held before the throw (the skinned mine when that is what we throw)
-                MakeHeldMine(MineGhost ? MineGhost : GhostOf(seed));
+                MakeHeldMine(MineGhost ? MineGhost : GhostOf(engiMine));
             }
 
             //Secondary hits from the crew shock whatever living victim can be stunned.
@@ -176,7 +175,7 @@ namespace MegaScavenger
         //Of the stock spider mine ghosts, the one whose average colour is greenest.
         static GameObject GreenestGhost ()
         {
-            string[] spikey =
+            string[] ghostAssets =
             {
                 RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Engi.SpiderMineGhost_prefab,
                 RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Engi.SpiderMineGhost2_prefab,
@@ -190,7 +189,7 @@ namespace MegaScavenger
             // when its score is negative.
             float bestScore = float.MinValue;
             StringBuilder considered = new StringBuilder("Spider mine looks: ");
-            foreach (string asset in spikey)
+            foreach (string asset in ghostAssets)
             {
                 GameObject ghost = null;
                 try
@@ -243,8 +242,8 @@ namespace MegaScavenger
                     // A missing tint or texture counts as white, so an untextured white material
                     // adds (1, 1, 1).
                     Color tint = material.HasProperty("_Color") ? material.GetColor("_Color") : Color.white;
-                    Texture map = material.HasProperty("_MainTex") ? material.GetTexture("_MainTex") : null;
-                    Color surface = map ? TextureAverage(map) : Color.white;
+                    Texture mainTexture = material.HasProperty("_MainTex") ? material.GetTexture("_MainTex") : null;
+                    Color surface = mainTexture ? TextureAverage(mainTexture) : Color.white;
                     // Example: a texture averaging (0.5, 0.5, 0.5) under a red tint (1, 0, 0) adds
                     // (0.5, 0, 0) to the sum.
                     sum += surface * tint;
@@ -353,8 +352,7 @@ namespace MegaScavenger
             {
                 try
                 {
-                    ResourceManagement.AsyncOperations.AsyncOperationHandle<GameObject> loading = Addressables.LoadAssetAsync<GameObject>(address.RuntimeKey);
-                    return loading.WaitForCompletion();
+                    return Addressables.LoadAssetAsync<GameObject>(address.RuntimeKey).WaitForCompletion();
                 }
                 catch (Exception) { }
             }
@@ -564,7 +562,7 @@ namespace MegaScavenger
                 Vector3 direction = Util.ApplySpread(lofted, 0f, ScavPlugin.MinesSpread.Value, 1f, 1f);
                 // The random speed sets how far each mine flies, between the minimum and maximum
                 // settings.
-                float distance = UnityEngine.Random.Range(ScavPlugin.MinesMinSpeed.Value, ScavPlugin.MinesMaxSpeed.Value);
+                float speed = UnityEngine.Random.Range(ScavPlugin.MinesMinSpeed.Value, ScavPlugin.MinesMaxSpeed.Value);
                 // Each mine starts up to one unit to either side along the left axis, so the mines
                 // don't share a starting point.
                 float sideways = UnityEngine.Random.Range(-1f, 1f);
@@ -578,7 +576,7 @@ namespace MegaScavenger
                     damage = damageStat * ScavPlugin.MinesDamage.Value / 100f,
                     force = 0f,
                     crit = RollCrit(),
-                    speedOverride = distance,
+                    speedOverride = speed,
                     damageTypeOverride = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary)
                 };
                 ProjectileManager.instance.FireProjectile(fire);
