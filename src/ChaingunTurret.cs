@@ -91,43 +91,40 @@ namespace MegaScavenger
             // collider types are left as they are. For example, a capsule with radius 1 and height
             // 2 at size 1.5 becomes radius 1.5 and height 3, with its center pushed out by the
             // same factor.
-            foreach (Collider c in TurretBody.GetComponents<Collider>())
+            foreach (Collider collider in TurretBody.GetComponents<Collider>())
             {
-                if (c is CapsuleCollider)
+                if (collider is CapsuleCollider capsule)
                 {
-                    CapsuleCollider c1 = (CapsuleCollider)c;
-                    c1.radius *= size;
-                    c1.height *= size;
-                    c1.center *= size;
+                    capsule.radius *= size;
+                    capsule.height *= size;
+                    capsule.center *= size;
                 }
-                else if (c is SphereCollider)
+                else if (collider is SphereCollider sphere)
                 {
-                    SphereCollider c1 = (SphereCollider)c;
-                    c1.radius *= size;
-                    c1.center *= size;
+                    sphere.radius *= size;
+                    sphere.center *= size;
                 }
-                else if (c is BoxCollider)
+                else if (collider is BoxCollider box)
                 {
-                    BoxCollider c1 = (BoxCollider)c;
-                    c1.size *= size;
-                    c1.center *= size;
+                    box.size *= size;
+                    box.center *= size;
                 }
             }
             ModelLocator turretModel = TurretBody.GetComponent<ModelLocator>();
-            Transform turretRender = turretModel ? turretModel.modelTransform : null;
-            if (turretRender)
+            Transform turretModelTransform = turretModel ? turretModel.modelTransform : null;
+            if (turretModelTransform)
             {
                 // Multiplies the existing model scale by the same factor as the colliders, so the
                 // model and the hitbox match.
-                turretRender.localScale *= size;
+                turretModelTransform.localScale *= size;
                 if (ScavPlugin.TurretGreen.Value)
                 {
-                    turretRender.gameObject.AddComponent<GreenPaint>();
+                    turretModelTransform.gameObject.AddComponent<GreenPaint>();
                 }
                 // Builds a debug log line listing the model's renderers and their materials; it
                 // has no effect on the prefab.
-                StringBuilder report = new StringBuilder("Chaingun Turret model " + turretRender.name + " (base " + (turretModel.modelBaseTransform ? turretModel.modelBaseTransform.name : "none") + "): ");
-                foreach (Renderer renderer in turretRender.GetComponentsInChildren<Renderer>(true))
+                StringBuilder report = new StringBuilder("Chaingun Turret model " + turretModelTransform.name + " (base " + (turretModel.modelBaseTransform ? turretModel.modelBaseTransform.name : "none") + "): ");
+                foreach (Renderer renderer in turretModelTransform.GetComponentsInChildren<Renderer>(true))
                 {
                     report.Append(renderer.name + " [" + (renderer.sharedMaterial ? renderer.sharedMaterial.name : "no material") + "], ");
                 }
@@ -247,10 +244,10 @@ namespace MegaScavenger
         {
             GameObject crateModel = ScavAssets.Load<GameObject>(GameAssetPathsBetter.RoR2_Base_Toolbot.RoboCratePod_prefab);
             if (!crateModel) return null;
-            GameObject skeleton = new GameObject("MegaScavCrateGhostTemp");
+            GameObject template = new GameObject("MegaScavCrateGhostTemp");
             // Destroyed after the clone; only the clone is kept.
-            GameObject ghost = PrefabAPI.InstantiateClone(skeleton, "MegaScavCrateGhost", false);
-            UnityEngine.Object.Destroy(skeleton);
+            GameObject ghost = PrefabAPI.InstantiateClone(template, "MegaScavCrateGhost", false);
+            UnityEngine.Object.Destroy(template);
             // Lets the projectile drive this ghost's position and rotation.
             ghost.AddComponent<ProjectileGhostController>();
             ghost.AddComponent<KeepUpright>();
@@ -264,7 +261,7 @@ namespace MegaScavenger
             {
                 // Takes the mesh from a skinned renderer or from a sibling MeshFilter. Skinned
                 // parts become plain static meshes.
-                Mesh mesh = renderer is SkinnedMeshRenderer ? ((SkinnedMeshRenderer)renderer).sharedMesh : (renderer.GetComponent<MeshFilter>() ? renderer.GetComponent<MeshFilter>().sharedMesh : null);
+                Mesh mesh = renderer is SkinnedMeshRenderer skinned ? skinned.sharedMesh : (renderer.GetComponent<MeshFilter>() ? renderer.GetComponent<MeshFilter>().sharedMesh : null);
                 // Particle renderers, and renderers without a mesh, are skipped.
                 if (!mesh || renderer is ParticleSystemRenderer) continue;
                 GameObject part = new GameObject(renderer.name);
