@@ -144,17 +144,16 @@ namespace MegaScavenger
             Vector3 aimPoint = ScavAssets.GetAimPoint(GetAimRay(), gameObject);
 
             float range = ScavPlugin.TurretRange.Value;
-            Vector3 flat = aimPoint - characterBody.footPosition;
-            if (flat.magnitude > range)
+            Vector3 offset = aimPoint - characterBody.footPosition;
+            if (offset.magnitude > range)
             {
-                aimPoint = characterBody.footPosition + flat.normalized * range;
+                aimPoint = characterBody.footPosition + offset.normalized * range;
             }
 
-            RaycastHit hitInfo;
             // Casts down from 30 m above the point for up to 200 m against world geometry,
             // ignoring triggers. On a miss, the target is the clamped aim point and the indicator
             // is hidden.
-            hasTarget = Physics.Raycast(aimPoint + Vector3.up * 30f, Vector3.down, out hitInfo, 200f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
+            hasTarget = Physics.Raycast(aimPoint + Vector3.up * 30f, Vector3.down, out RaycastHit hitInfo, 200f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
             target = hasTarget ? hitInfo.point : aimPoint;
         }
 
