@@ -86,15 +86,15 @@ namespace MegaScavenger
         /// </summary>
         private static void StartRepair(PurchaseInteraction interaction, Interactor activator, CharacterBody body)
         {
-            EntityStateMachine body_sm = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
+            EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
             // The target is made unavailable before any rummage starts, so it cannot be bought
             // again while he works.
             interaction.SetAvailable(false);
             // The rummage starts only where this code has authority over his body and his current
             // state lets it interrupt. Otherwise the repair completes immediately, so the target is
             // never left unavailable.
-            if (!body_sm || !body.hasEffectiveAuthority ||
-                !body_sm.SetInterruptState(new RummageAlloys { repairTarget = interaction.gameObject, repairer = activator }, InterruptPriority.PrioritySkill))
+            if (!bodyMachine || !body.hasEffectiveAuthority ||
+                !bodyMachine.SetInterruptState(new RummageAlloys { repairTarget = interaction.gameObject, repairer = activator }, InterruptPriority.PrioritySkill))
             {
                 FinishRepair(interaction.gameObject, activator);
             }
