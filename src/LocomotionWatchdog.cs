@@ -197,11 +197,11 @@ namespace MegaScavenger
             logCount++;
 
             CharacterMotor motor = body.characterMotor;
-            string weapon = weaponMachine && weaponMachine.state != null ? weaponMachine.state.GetType().Name : "-";
-            string body_ = bodyMachine && bodyMachine.state != null ? bodyMachine.state.GetType().Name : "-";
+            string weaponState = weaponMachine && weaponMachine.state != null ? weaponMachine.state.GetType().Name : "-";
+            string bodyState = bodyMachine && bodyMachine.state != null ? bodyMachine.state.GetType().Name : "-";
 
             ScavPlugin.Log.LogDebug($"[anim] Body is now playing {NameOf(info.shortNameHash)} (loops: {info.loop}, length {info.length:0.00}s, speed {info.speed * info.speedMultiplier:0.00}); " +
-                $"body state {body_}, weapon state {weapon}, grounded {(motor ? motor.isGrounded : false)}, speed {(motor ? new Vector3(motor.velocity.x, 0f, motor.velocity.z).magnitude : 0f):0.0}.");
+                $"body state {bodyState}, weapon state {weaponState}, grounded {(motor ? motor.isGrounded : false)}, speed {(motor ? new Vector3(motor.velocity.x, 0f, motor.velocity.z).magnitude : 0f):0.0}.");
         }
     }
 
