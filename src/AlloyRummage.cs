@@ -159,10 +159,10 @@ namespace MegaScavenger
             lookedUp = true;
             try
             {
-                var detatch = EntityStates.SolusAmalgamator.DetatchStateThruster.thrusterDetachVFX;
+                var detachVfx = EntityStates.SolusAmalgamator.DetatchStateThruster.thrusterDetachVFX;
                 // The field holds a component, and the effect spawned is that component's
                 // GameObject; a null field leaves PopEffect null.
-                PopEffect = detatch != null ? detatch.gameObject : null;
+                PopEffect = detachVfx != null ? detachVfx.gameObject : null;
             }
             catch (System.Exception e)
             {
@@ -188,8 +188,8 @@ namespace MegaScavenger
             // FixedUpdate calls.
             remaining -= Time.fixedDeltaTime;
             if (remaining > 0f) return;
-            CharacterMaster m = GetComponent<CharacterMaster>();
-            if (m) m.TrueKill();
+            CharacterMaster master = GetComponent<CharacterMaster>();
+            if (master) master.TrueKill();
             // Removing the component stops any further ticks, so TrueKill is called once even if
             // the master object lingers.
             Destroy(this);
