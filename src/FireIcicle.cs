@@ -24,10 +24,10 @@ namespace MegaScavenger
             WorshipMoves.LookUp();
             Planted.Begin(this);
 
-            float anim = ScavPlugin.IcicleRecovery.Value > 0f ? ScavPlugin.IcicleRecovery.Value : ScavMoves.CannonDuration;
+            float recovery = ScavPlugin.IcicleRecovery.Value > 0f ? ScavPlugin.IcicleRecovery.Value : ScavMoves.CannonDuration;
             // Example: a 3 s recovery at rate 1 and a 0.5 free-to-move share end the state after
             // 1.5 s; the result never drops below 0.3 s.
-            float animation = anim / ScavAssets.Rate(attackSpeedStat);
+            float animation = recovery / ScavAssets.Rate(attackSpeedStat);
 
             // The animation plays in full; the state itself ends after the configured
             // share of it, when the body is free to move again.
