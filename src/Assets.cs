@@ -214,8 +214,8 @@ namespace MegaScavenger
             // Tokens are built from the given key. For example, "CANNON" gives
             // "MEGA_SCAVENGER_CANNON_NAME" and "MEGA_SCAVENGER_CANNON_DESCRIPTION", so the
             // language strings must use exactly these names.
-            made.skillNameToken = "MEGA_SCAVENGER_" + token + "_NAME";
-            made.skillDescriptionToken = "MEGA_SCAVENGER_" + token + "_DESCRIPTION";
+            made.skillNameToken = ScavLanguage.Prefix + token + "_NAME";
+            made.skillDescriptionToken = ScavLanguage.Prefix + token + "_DESCRIPTION";
             made.icon = icon;
             made.activationState = new EntityStates.SerializableEntityStateType(state);
             made.activationStateMachineName = machine;

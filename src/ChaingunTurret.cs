@@ -71,7 +71,7 @@ namespace MegaScavenger
             // left unchanged.
             TurretBody = PrefabAPI.InstantiateClone(turretBodyPrefab, "MegaScavChaingunTurretBody", true);
             CharacterBody turretBody = TurretBody.GetComponent<CharacterBody>();
-            turretBody.baseNameToken = "MEGA_SCAVENGER_TURRET_NAME";
+            turretBody.baseNameToken = ScavLanguage.Prefix + "TURRET_NAME";
             // The game's own health and fire rate times our multipliers.
             float healthMul = Mathf.Max(0.1f, ScavPlugin.TurretHealth.Value);
             // Health is multiplied by the setting, floored at 0.1. Scaling both the base and the
